@@ -944,10 +944,11 @@ namespace PokerFace
 
         /// <summary>
         /// Each round starts with no target, no shelter room and a fresh wander. StopChasing resets
-        /// speed only when the NPC was chasing or fleeing.
+        /// speed only when the NPC was chasing or fleeing. An NPC killed at the round end stays dead.
         /// </summary>
         private void OnRoundStart()
         {
+            if (IsDead) return;
             StopChasing();
             isForcedToShelter = false; // 轮次开始重置强制避难状态
             targetRoom = null;

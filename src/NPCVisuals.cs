@@ -64,6 +64,7 @@ namespace PokerFace
                 npcController.OnMaskRevealed.AddListener(OnMaskRevealed);
                 npcController.OnStartChasing.AddListener(OnStartChasing);
                 npcController.OnDeath.AddListener(OnDeath);
+                npcController.OnMaskReset.AddListener(ResetVisuals);
             }
 
             // 初始状态：显示身体，隐藏牌，Mask也显示（未摘下前）
@@ -239,6 +240,7 @@ namespace PokerFace
                 npcController.OnMaskRevealed.RemoveListener(OnMaskRevealed);
                 npcController.OnStartChasing.RemoveListener(OnStartChasing);
                 npcController.OnDeath.RemoveListener(OnDeath);
+                npcController.OnMaskReset.RemoveListener(ResetVisuals);
             }
         }
     }
