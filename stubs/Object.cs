@@ -38,8 +38,6 @@ namespace UnityEngine
             if (go != null) go.transform.Root().gameObject.persistent = true;
         }
 
-        public static T Instantiate<T>(T original) where T : Object => Clone(original, null, null);
-
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
             Clone(original, null, t => { t.position = position; t.rotation = rotation; });
 
