@@ -153,6 +153,19 @@ namespace Tests
         }
 
         [Fact]
+        public void StartDealsTheCustomCardAndFallsBackToAnyFace()
+        {
+            Player.useCustomInitialCard = true;
+            Player.initialSuit = Suit.Club;
+            Player.initialRank = 12;
+            Game.availableFaces.ForEach(f => f.isTargetFace = false);
+            Run("click StartButton");
+            Assert.Equal("♣Q", Player.CurrentCard.GetDisplayName());
+            Assert.Contains(Game.TargetFace, Game.availableFaces);
+            Assert.Same(Game.TargetFace, Boss.Face);
+        }
+
+        [Fact]
         public void StartWithoutAPlayerStaysInTheMenu()
         {
             Object.DestroyImmediate(Player.gameObject);
