@@ -62,6 +62,7 @@ namespace Example
 
             GameManager manager = Obj("GameManager").AddComponent<GameManager>();
             manager.roundDuration = 15;
+            manager.resetTime = 3;
             manager.targetSuitWarningTime = 5;
             manager.npcCount = 8;
             manager.availableFaces = Faces();

@@ -188,7 +188,8 @@ namespace UnityEngine
                 invokes.Add(new Scheduled { target = target, method = method, due = Time.now + delay });
         }
 
-        internal static void CancelInvokes(MonoBehaviour target) => invokes.RemoveAll(i => ReferenceEquals(i.target, target));
+        internal static void CancelInvokes(MonoBehaviour target, string method = null) =>
+            invokes.RemoveAll(i => ReferenceEquals(i.target, target) && (method == null || i.method == method));
 
         static void RunInvokes()
         {

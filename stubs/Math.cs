@@ -177,6 +177,7 @@ namespace UnityEngine
         public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
         public static int FloorToInt(float f) => (int)Math.Floor(f);
         public static int Min(int a, int b) => Math.Min(a, b);
+        public static float Max(float a, float b) => Math.Max(a, b);
         public static float Clamp01(float f) => f < 0f ? 0f : f > 1f ? 1f : f;
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
 

@@ -79,10 +79,17 @@ namespace Tests
             while (outside == null) Run("");
 
             Assert.False(Player.IsDead);
-            Assert.Equal(GameState.Playing, Game.CurrentState);
-            Assert.Equal(15f, Game.CurrentRoundTime, 3);
             Assert.NotEmpty(outside);
             Assert.All(firstBatch, n => Assert.Equal(outside.Contains(n), n.IsDead));
+            Run("*59");
+            Assert.Equal(GameState.RoundEnding, Game.CurrentState);
+            Assert.True(UI.hintText.gameObject.activeSelf);
+            Assert.Equal("Round Over！Inspect Surrounding...", UI.hintText.text);
+            Assert.True(boss.IsMaskRevealed);
+            Assert.Equal(8, Game.NPCs.Count);
+            Run("");
+            Assert.Equal(GameState.Playing, Game.CurrentState);
+            Assert.Equal(15f, Game.CurrentRoundTime, 3);
             Assert.False(boss.IsMaskRevealed);
             Assert.True(boss.maskObject.activeSelf);
             Assert.False(boss.GetComponent<NPCVisuals>().cardDisplay.gameObject.activeSelf);

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using PokerFace;
 using PokerFace.Core;
 using PokerFace.Data;
@@ -114,6 +115,21 @@ namespace Tests
         }
 
         [Fact]
+        public void NpcInfoStaysThreeSecondsAfterTheLatestUnmask()
+        {
+            StartGame();
+            NPCController first = Regular, second = Game.NPCs.Last(n => !n.IsBoss);
+            Unmask(first, 5, 5, 1.2f, still: true);
+            Run("*20");
+            first.transform.position = new Vector3(30, 0, 0);
+            Unmask(second, 5, 5, 1.2f, still: true);
+            Run("*50");
+            Assert.True(UI.npcInfoPanel.activeSelf);
+            Run("*10");
+            Assert.False(UI.npcInfoPanel.activeSelf);
+        }
+
+        [Fact]
         public void RoundEndOutsideTheSafeRoomIsGameOver()
         {
             StartGame();
@@ -126,6 +142,25 @@ namespace Tests
             Game.PlayerDeath();
             Assert.Equal(1, deaths);
             Assert.DoesNotContain(Game.NPCs, n => n.IsDead);
+        }
+
+        [Fact]
+        public void RoundEndSparesASafeHallway()
+        {
+            Object.FindObjectOfType<Hallway>().isSafeZone = true;
+            StartGame();
+            Run("*300");
+            Assert.Equal(GameState.RoundEnding, Game.CurrentState);
+            Assert.False(Player.IsDead);
+        }
+
+        [Fact]
+        public void TimerShowsZeroWhenTheRoundEnds()
+        {
+            StartGame();
+            Run("*300");
+            Assert.NotEqual(GameState.Playing, Game.CurrentState);
+            Assert.Equal("00:00", UI.timerText.text);
         }
 
         [Fact]
@@ -150,6 +185,16 @@ namespace Tests
             Assert.Equal(GameState.Menu, Game.CurrentState);
             Run("");
             Assert.Equal(GameState.Playing, Game.CurrentState);
+        }
+
+        [Fact]
+        public void StartBeforeTheAutoStartStartsOnce()
+        {
+            Object.FindObjectOfType<GameStarter>().autoStart = true;
+            Run("click StartButton");
+            var npcs = Game.NPCs.ToList();
+            Run("*30");
+            Assert.Equal(npcs, Game.NPCs);
         }
 
         [Fact]

@@ -24,8 +24,8 @@ namespace PokerFace.Core
         public float roundDuration = 15f;
 
         /// <summary>
-        /// resetTime is not read anywhere in this class; the next round starts on the same frame
-        /// the previous one ends.
+        /// After a round ends, RoundEnding holds for resetTime seconds of game time; then the NPCs
+        /// put their masks back on, a new batch spawns and the next round starts.
         /// </summary>
         [Tooltip("回合结束后的重置时间（秒）- NPC重新戴面具翻卡")]
         public float resetTime;
@@ -500,11 +500,18 @@ namespace PokerFace.Core
         /// </summary>
         public bool IsInTargetSuitRoom(Vector3 position)
         {
-            // True only when a room of the current safe suit contains the position. Hallways are
-            // never consulted, whatever their isSafeZone setting.
+            // True when a room of the current safe suit, or a hallway marked isSafeZone, contains
+            // the position.
             foreach (var room in rooms)
             {
                 if (room != null && room.GetRoomSuit() == CurrentTargetSuit && room.IsPositionInRoom(position))
+                {
+                    return true;
+                }
+            }
+            foreach (var hallway in FindObjectsOfType<Hallway>())
+            {
+                if (hallway.isSafeZone && hallway.IsPositionInHallway(position))
                 {
                     return true;
                 }
@@ -533,6 +540,15 @@ namespace PokerFace.Core
                 }
             }
 
+            // resetTime 秒后进入下一回合（RestartGame 会取消）
+            Invoke(nameof(ResetForNextRound), resetTime);
+        }
+
+        /// <summary>
+        /// 回合结束 resetTime 秒后：NPC重新戴面具翻卡，重新生成普通NPC，开始下一回合
+        /// </summary>
+        private void ResetForNextRound()
+        {
             // 重置所有NPC的面具和卡牌（玩家不需要）
             ResetAllNPCMasks();
 

@@ -26,8 +26,8 @@ namespace PokerFace.Core
         {
             if (startButton != null)
             {
-                // The button and autoStart can both fire. A second call runs GameManager.StartGame
-                // again and spawns a fresh set of NPCs.
+                // The button and autoStart both call StartGame, and a start cancels the pending
+                // auto start, so the game starts once.
                 startButton.onClick.AddListener(StartGame);
             }
             
@@ -45,6 +45,8 @@ namespace PokerFace.Core
         /// </summary>
         public void StartGame()
         {
+            CancelInvoke(nameof(StartGame));
+
             // 隐藏菜单
             if (menuPanel != null)
             {

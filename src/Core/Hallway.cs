@@ -18,8 +18,8 @@ namespace PokerFace.Core
         public Room connectedRoomB;
 
         /// <summary>
-        /// Nothing in GameManager reads this flag. Only rooms of the safe suit protect characters
-        /// at the end of a round.
+        /// When set, GameManager spares the characters inside this hallway at the end of a round,
+        /// as it does those in a room of the safe suit.
         /// </summary>
         [Header("安全区设置")]
         [Tooltip("走廊是否为安全区（回合结束时不会死亡）")]

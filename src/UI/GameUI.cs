@@ -204,8 +204,9 @@ namespace PokerFace.UI
             // 更新时间显示
             if (timerText != null)
             {
-                // Example: 75.4 seconds gives 1 and 15, shown as "01:15"; a negative time would
-                // floor to -1 minutes.
+                // Example: 75.4 seconds gives 1 and 15, shown as "01:15"; the round's last frame,
+                // just below 0, shows "00:00".
+                time = Mathf.Max(time, 0f);
                 int minutes = Mathf.FloorToInt(time / 60f);
                 int seconds = Mathf.FloorToInt(time % 60f);
                 timerText.text = string.Format("{0:00}:{1:00}", minutes, seconds);
@@ -363,8 +364,7 @@ namespace PokerFace.UI
                 return;
             }
 
-            // Each interaction schedules another hide; earlier Invokes are not cancelled, so a
-            // pending one can hide a newer NPC's info early.
+            // Each interaction cancels the pending hide, so the newest NPC's info stays 3 seconds.
             npcInfoPanel.SetActive(true);
 
             // 设置面部
@@ -389,6 +389,7 @@ namespace PokerFace.UI
             }
 
             // 3秒后自动隐藏
+            CancelInvoke(nameof(HideNPCInfo));
             Invoke(nameof(HideNPCInfo), 3f);
         }
 
