@@ -240,6 +240,7 @@ namespace PokerFace
 
             // 获取 MeshRenderer
             bodyRenderer = bodyObject.GetComponentInChildren<MeshRenderer>();
+            originalBodyColor = GetMeshRendererColor(bodyRenderer);
 
             Debug.Log($"NPC Body模型已设置: {bodyPrefab.name}, IsBoss={isBoss}");
         }
@@ -353,7 +354,12 @@ namespace PokerFace
             }
             else if (npcValue == playerValue)
             {
-                SetState(NPCState.Wandering);
+                // 数值相等：保持站立警戒，恢复正常速度
+                if (CurrentState != NPCState.Idle)
+                {
+                    SetState(NPCState.Idle);
+                    agent.speed = moveSpeed;
+                }
             }
         }
 

@@ -186,7 +186,7 @@ namespace PokerFace
         }
 
         /// <summary>
-        /// Only the body colour is restored; the mask and card keep the grey applied in OnDeath.
+        /// The body, mask and card sprite greyed in OnDeath all get normalColor back.
         /// </summary>
         public void ResetVisuals()
         {
@@ -198,10 +198,20 @@ namespace PokerFace
             if (npcController != null)
             {
                 bodyMeshRenderer = npcController.bodyRenderer;
+                maskMeshRenderer = npcController.maskRenderer;
             }
             if (bodyMeshRenderer != null)
             {
                 SetMeshRendererColor(bodyMeshRenderer, normalColor);
+            }
+            if (maskMeshRenderer != null)
+            {
+                SetMeshRendererColor(maskMeshRenderer, normalColor);
+            }
+            SpriteRenderer cardSprite = cardDisplay != null ? cardDisplay.GetComponent<SpriteRenderer>() : null;
+            if (cardSprite != null)
+            {
+                cardSprite.color = normalColor;
             }
         }
 

@@ -47,11 +47,9 @@ namespace UnityEngine
             if (clip != null) Console.WriteLine($"[Sound] {clip.name} stopped");
         }
 
-        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
-
-        public void PlayOneShot(AudioClip clip, float volumeScale)
+        public void PlayOneShot(AudioClip clip)
         {
-            if (clip != null) Console.WriteLine($"[Sound] {clip.name} volume {volume * volumeScale:0.00}");
+            if (clip != null) Console.WriteLine($"[Sound] {clip.name} volume {volume:0.00}");
         }
     }
 }

@@ -41,6 +41,10 @@ namespace Tests
         public void SafeSuitIsDrawnAtTheWarningTime()
         {
             var drawn = new List<Suit>();
+            Room early = Game.rooms[0];
+            early.SetTargetHighlight(true);
+            Run("");
+            Assert.True(early.highlightIndicator.activeSelf);
             StartGame();
             Game.OnTargetSuitSelected.AddListener(drawn.Add);
             Run("*180");
@@ -93,7 +97,8 @@ namespace Tests
             Assert.False(boss.IsMaskRevealed);
             Assert.True(boss.maskObject.activeSelf);
             Assert.False(boss.GetComponent<NPCVisuals>().cardDisplay.gameObject.activeSelf);
-            Assert.Equal(16, Game.NPCs.Count);
+            Assert.Equal(new[] { boss }, firstBatch.Where(n => n != null));
+            Assert.Equal(9, Game.NPCs.Count);
             Assert.Contains("[Sound] round_end", Log);
             Run("");
             Assert.DoesNotContain("[Error]", Log);

@@ -72,8 +72,9 @@ namespace PokerFace.Audio
             // silent.
             if (sfxSource != null && clip != null)
             {
-                // PlayOneShot overlaps effects instead of cutting off the one already playing.
-                sfxSource.PlayOneShot(clip, sfxVolume);
+                // PlayOneShot overlaps effects instead of cutting off the one already playing; the
+                // source's volume is already sfxVolume.
+                sfxSource.PlayOneShot(clip);
             }
         }
 

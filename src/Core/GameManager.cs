@@ -578,10 +578,17 @@ namespace PokerFace.Core
 
         /// <summary>
         /// 重新生成普通NPC（全新随机数据）
-        /// 每回合都重新生成一批普通NPC
+        /// 每回合都重新生成一批普通NPC，旧的普通NPC被清除，Boss保留
         /// </summary>
         private void RespawnNormalNPCs()
         {
+            // 清除旧的普通NPC（Boss保留）
+            foreach (var npc in NPCs)
+            {
+                if (npc != null && !npc.IsBoss) Destroy(npc.gameObject);
+            }
+            NPCs.RemoveAll(npc => npc == null || !npc.IsBoss);
+
             // Respawned NPCs never get the boss prefab or the target face, unless every available
             // face is the target face.
             NPCSpawnPoint[] spawnPoints = FindObjectsOfType<NPCSpawnPoint>();

@@ -141,12 +141,12 @@ namespace PokerFace.Core
                 }
             }
 
-            // 确保高亮指示器有效并隐藏
+            // 确保高亮指示器有效，未高亮时隐藏
             if (highlightIndicator != null)
             {
-                // Stays hidden until SetTargetHighlight(true).
-                highlightIndicator.SetActive(false);
-                Debug.Log($"[Room {gameObject.name}] 高亮指示器初始化完成，已隐藏");
+                // Stays hidden until SetTargetHighlight(true); a call made before Start keeps it shown.
+                highlightIndicator.SetActive(isHighlighted);
+                Debug.Log($"[Room {gameObject.name}] 高亮指示器初始化完成，显示={isHighlighted}");
             }
             else
             {

@@ -70,7 +70,7 @@ namespace PokerFace.Data
             }
 
             // Unassigned slots fall back to the card back instead of a null sprite.
-            return suitArray[index] ?? cardBack;
+            return suitArray[index] != null ? suitArray[index] : cardBack;
         }
 
         /// <summary>
