@@ -296,7 +296,7 @@ namespace PokerFace
                 mat.DisableKeyword("_ALPHAPREMULTIPLY_ON");
                 // Queue 3000 is the transparent range, so these walls draw after opaque geometry.
                 // With ZWrite off they don't hide what lies behind them.
-                mat.renderQueue = 3000;
+                mat.renderQueue = (int)UnityEngine.Rendering.RenderQueue.Transparent;
             }
             
             public void Cleanup()

@@ -34,9 +34,7 @@ namespace PokerFace.Core
             // 自动开始游戏
             if (autoStart)
             {
-                // The method is called by name through Invoke, so renaming StartGame breaks
-                // autoStart without any compile error.
-                Invoke("StartGame", autoStartDelay);
+                Invoke(nameof(StartGame), autoStartDelay);
             }
         }
 
