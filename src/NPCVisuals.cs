@@ -224,8 +224,7 @@ namespace PokerFace
             
             // Renderer.materials returns per-renderer material instances, so tinting one NPC does
             // not recolour others sharing the asset.
-            Material[] materials = renderer.materials;
-            foreach (var mat in materials)
+            foreach (var mat in renderer.materials)
             {
                 // _Color covers built-in shaders and _BaseColor covers URP-style shaders;
                 // materials with neither are left unchanged.

@@ -155,8 +155,7 @@ namespace PokerFace
         {
             // The suit is lost here; the card is rebuilt from the value alone and always shown as
             // a diamond.
-            int newValue = CardData.AddValueCircular(CurrentValue, value);
-            CurrentValue = newValue;
+            CurrentValue = CardData.AddValueCircular(CurrentValue, value);
             CurrentCard = CardData.FromValue(CurrentValue, Suit.Diamond); // 使用方片作为默认花色显示
             OnCardChanged?.Invoke(CurrentCard);
             Debug.Log($"玩家卡牌更新: {CurrentCard.GetDisplayName()} (数值: {CurrentValue})");

@@ -411,8 +411,7 @@ namespace PokerFace.Core
             // 更新地板颜色
             if (floorMaterial != null)
             {
-                Color suitColor = GetSuitColor();
-                floorMaterial.color = suitColor;
+                floorMaterial.color = GetSuitColor();
             }
         }
 

@@ -51,8 +51,7 @@ namespace PokerFace.UI
             // 更新文本显示
             if (suitText != null)
             {
-                string suitsDisplay = config.GetSuitsDisplay();
-                suitText.text = suitsDisplay;
+                suitText.text = config.GetSuitsDisplay();
             }
 
             // 更新背景颜色（使用第一个花色）
