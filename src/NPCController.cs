@@ -454,7 +454,7 @@ namespace PokerFace
         {
             if (GameManager.Instance == null) return;
 
-            // 找到最近的目标花色房间（文档要求：NPC 前往离自己最近的目标花色房间）
+            // 找到最近的目标花色房间
             List<Room> targetRooms = GameManager.Instance.GetTargetSuitRooms();
             if (targetRooms.Count > 0)
             {
@@ -597,7 +597,7 @@ namespace PokerFace
             // 接触触发时停止NPC移动
             agent.ResetPath();
 
-            // 严格数值判定（文档要求：点数比较）
+            // 严格数值判定（点数比较）
             if (playerValue > npcValue)
             {
                 // 玩家赢：击杀NPC
@@ -704,7 +704,7 @@ namespace PokerFace
 
         /// <summary>
         /// 开始与玩家的交互
-        /// 文档要求：打出卡牌后（N ≥ 1秒后）再进行数值判定
+        /// 打出卡牌后（N ≥ 1秒后）再进行数值判定
         /// </summary>
         public void StartInteractionWithPlayer(PlayerController player)
         {

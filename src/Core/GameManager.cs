@@ -560,7 +560,7 @@ namespace PokerFace.Core
         }
 
         /// <summary>
-        /// 重置所有NPC的面具和卡牌（规则4：每回合都重新戴面具翻卡）
+        /// 重置所有NPC的面具和卡牌（每回合都重新戴面具翻卡）
         /// </summary>
         private void ResetAllNPCMasks()
         {
@@ -735,7 +735,7 @@ namespace PokerFace.Core
         }
 
         /// <summary>
-        /// 准备下一回合（根据规则4：玩家不需要重新戴面具和翻卡）
+        /// 准备下一回合（玩家不需要重新戴面具和翻卡）
         /// </summary>
         private void PrepareNextRound()
         {
@@ -745,7 +745,7 @@ namespace PokerFace.Core
                 return; // 游戏已结束，不再开始新回合
             }
 
-            // 玩家不需要重新戴面具和卡牌（规则4）
+            // 玩家不需要重新戴面具和卡牌
             // NPC重新戴面具翻卡已在ResetAllNPCMasks中完成
             StartNewRound();
             SetGameState(GameState.Playing);
